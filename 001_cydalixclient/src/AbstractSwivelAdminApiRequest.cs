@@ -115,8 +115,6 @@ namespace cydalix.client
                         string xmlReq = doc.OuterXml;
                         w.Write(xmlReq);
                     }
-
-                    s.Flush();
                 }
 
                 DateTime d1 = System.DateTime.Now;

@@ -57,12 +57,12 @@ namespace cydalix.client
 
         public void MessageUser(SwivelRequestUser user)
         {
-            AddUser(CreateElement(AdminAPI.ELEMENT_MESSAGE), user, false);
+            AddUser(CreateElement(AdminAPI.ELEMENT_MESSAGE), user, true);
         }
 
         public void MessageUsers(List<SwivelRequestUser> users)
         {
-            AddUsers(CreateElement(AdminAPI.ELEMENT_MESSAGE), users, false);
+            AddUsers(CreateElement(AdminAPI.ELEMENT_MESSAGE), users, true);
         }
     }
 }

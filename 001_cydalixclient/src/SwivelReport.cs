@@ -104,6 +104,19 @@ namespace cydalix.client
                 element.AppendChild(idleElement);
             }
 
+            if (historyUsers.Count > 0)
+            {
+                var historyElement = request.CreateElement(AdminAPI.ELEMENT_HISTORY);
+                foreach (var username in historyUsers)
+                {
+                    var userElement = request.CreateElement(AdminAPI.ELEMENT_USER);
+                    userElement.SetAttribute(AdminAPI.ATTRIBUTE_USER_NAME, username);
+                    historyElement.AppendChild(userElement);
+                }
+
+                element.AppendChild(historyElement);
+            }
+
             return element;
         }
     }

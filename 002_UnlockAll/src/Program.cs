@@ -64,7 +64,7 @@ namespace UnlockAll
                     SwivelRequestUser sUser = new SwivelRequestUser(unlockRequest, user);
                     // Detaching the Locked policy is what clears the lock; each user needs its own
                     // request user bound to unlockRequest.
-                    sUser.Detach(SwivelUserPolicy.Locked);
+                    sUser.Detach(SwivelUserPolicy.locked);
                     users.Add(sUser);
                 }
                 unlockRequest.UpdateUsers(users, repository);
