@@ -250,6 +250,7 @@ namespace Security.Tests
             Assert.False(unreachable.Send());
             Assert.NotNull(unreachable.Response.Exception);
             Assert.Equal(unreachable.Response.Exception.Message, unreachable.Response.ErrorText);
+            Assert.Empty(unreachable.Response.UserDetails);
         }
     }
 }

@@ -136,12 +136,14 @@ namespace cydalix.client
                     this.responseTime = System.DateTime.Now - d1;
 
                     this.request = RequestElement();
+                    this.request.IsEmpty = true;
                     this.response = new SwivelAdminApiResponse(result.ToString());
                     return true;
                 }
                 else
                 {
                     this.response = new SwivelAdminApiResponse(this.responseCode, wData.StatusDescription);
+                    wData.Close();
                 }
             }
             catch (WebException ex)
@@ -173,6 +175,7 @@ namespace cydalix.client
             }
 
             this.request = RequestElement();
+            this.request.IsEmpty = true;
             return false;
         }
 
@@ -201,7 +204,7 @@ namespace cydalix.client
 
         public override string ToString()
         {
-            return AsElement().ToString();
+            return AsElement().OuterXml;
         }
 
         public void UpdateUser(SwivelRequestUser user)

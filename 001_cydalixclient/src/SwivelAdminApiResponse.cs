@@ -190,6 +190,10 @@ namespace cydalix.client
             get
             {
                 var responseUsers = new List<SwivelResponseUser>();
+                if (ResponseDoc == null)
+                {
+                    return responseUsers;
+                }
 
                 foreach (XmlElement e in ResponseDoc.GetElementsByTagName(AdminAPI.ELEMENT_USER))
                 {

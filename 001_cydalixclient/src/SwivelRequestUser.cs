@@ -287,7 +287,7 @@ namespace cydalix.client
 
         public override string ToString()
         {
-            return AsElement(false).ToString();
+            return AsElement(false).OuterXml;
         }
 
         private XmlElement UserElement()
