@@ -77,7 +77,7 @@ namespace cydalix.client
 
         public void ResetUser(SwivelRequestUser user)
         {
-            AddUser(CreateElement("Reset"), user, false);
+            AddUser(CreateElement(AdminAPI.ELEMENT_RESET), user, false);
         }
 
         public XmlElement CreateElement(string name)
@@ -87,7 +87,7 @@ namespace cydalix.client
 
         public void ResetUsers(List<SwivelRequestUser> users)
         {
-            AddUsers(CreateElement("Reset"), users, false);
+            AddUsers(CreateElement(AdminAPI.ELEMENT_RESET), users, false);
         }
 
         public bool Send()
@@ -209,12 +209,12 @@ namespace cydalix.client
 
         public void UpdateUser(SwivelRequestUser user)
         {
-            AddUser(CreateElement("Update"), user, true);
+            AddUser(CreateElement(AdminAPI.ELEMENT_UPDATE), user, true);
         }
 
         public void UpdateUsers(List<SwivelRequestUser> users)
         {
-            AddUsers(CreateElement("Update"), users, true);
+            AddUsers(CreateElement(AdminAPI.ELEMENT_UPDATE), users, true);
         }
     }
 }
