@@ -78,8 +78,7 @@ namespace UnlockAll
                     foreach (String user in lockedUsers) {
                         // These are fresh user objects with no policy change, so the reset entries
                         // carry no Detach of the lock.
-                        SwivelRequestUser sUser = new SwivelRequestUser(unlockRequest, user);
-                        usersToReset.Add(sUser);
+                        usersToReset.Add(new SwivelRequestUser(unlockRequest, user));
                     }
                     unlockRequest.ResetUsers(usersToReset, repository);
                 }

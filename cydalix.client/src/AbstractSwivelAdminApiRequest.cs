@@ -112,8 +112,7 @@ namespace cydalix.client
                 {
                     using (StreamWriter w = new StreamWriter(s))
                     {
-                        string xmlReq = doc.OuterXml;
-                        w.Write(xmlReq);
+                        w.Write(doc.OuterXml);
                     }
                 }
 
@@ -148,7 +147,7 @@ namespace cydalix.client
             }
             catch (WebException ex)
             {
-                var exResp = ((HttpWebResponse)ex.Response);
+                var exResp = (HttpWebResponse)ex.Response;
 
                 if (exResp?.GetResponseStream() != null)
                 {

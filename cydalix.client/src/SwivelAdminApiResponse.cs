@@ -197,8 +197,7 @@ namespace cydalix.client
 
                 foreach (XmlElement e in ResponseDoc.GetElementsByTagName(AdminAPI.ELEMENT_USER))
                 {
-                    var u = new SwivelResponseUser(e);
-                    responseUsers.Add(u);
+                    responseUsers.Add(new SwivelResponseUser(e));
                 }
 
                 return responseUsers;

@@ -98,9 +98,8 @@ namespace cydalix.client
 
             if (idle)
             {
-                var date = sinceDate.ToString("dd-MMM-yyyy");
                 var idleElement = request.CreateElement(AdminAPI.ELEMENT_IDLE);
-                idleElement.SetAttribute(AdminAPI.ATTRIBUTE_IDLE_SINCE_DATE, date);
+                idleElement.SetAttribute(AdminAPI.ATTRIBUTE_IDLE_SINCE_DATE, sinceDate.ToString("dd-MMM-yyyy"));
                 element.AppendChild(idleElement);
             }
 

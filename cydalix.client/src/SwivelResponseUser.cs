@@ -64,8 +64,7 @@ namespace cydalix.client
                     var attrName = ae.GetAttribute(AdminAPI.ATTRIBUTE_ATTRIBUTE_NAME);
                     if (!string.IsNullOrEmpty(attrName))
                     {
-                        var attrValue = ae.GetAttribute(AdminAPI.ATTRIBUTE_ATTRIBUTE_VALUE);
-                        Attributes[attrName] = attrValue;
+                        Attributes[attrName] = ae.GetAttribute(AdminAPI.ATTRIBUTE_ATTRIBUTE_VALUE);
                     }
                 }
             }
