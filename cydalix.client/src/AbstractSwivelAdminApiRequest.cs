@@ -32,12 +32,12 @@ namespace cydalix.client
         protected AbstractSwivelAdminApiRequest(
             XmlDocument reqDoc,
             string pinsafeUrl,
-            bool allowSSSSL)
+            bool allowSelfSignedSSL)
         {
             url = pinsafeUrl;
             doc = reqDoc;
             request = RequestElement();
-            allowSelfSignedSSL = allowSSSSL;
+            this.allowSelfSignedSSL = allowSelfSignedSSL;
         }
 
         protected void AddUser(XmlElement e, SwivelRequestUser user, bool detail)
@@ -96,19 +96,19 @@ namespace cydalix.client
             {
                 response = null;
 
-                HttpWebRequest t = (HttpWebRequest) WebRequest.Create(url + "/AdminXML");
-                t.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
+                HttpWebRequest webRequest = (HttpWebRequest) WebRequest.Create(url + "/AdminXML");
+                webRequest.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
 
-                t.Method = "POST";
-                t.ContentType = "text/xml";
-                t.Headers["Content-Encoding"] = "UTF-8";
+                webRequest.Method = "POST";
+                webRequest.ContentType = "text/xml";
+                webRequest.Headers["Content-Encoding"] = "UTF-8";
 
                 if(allowSelfSignedSSL){
-                    t.ServerCertificateValidationCallback = DummyCertificateValidator;
+                    webRequest.ServerCertificateValidationCallback = SelfSignedCertificateValidator;
                 }
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
-                using (Stream s = t.GetRequestStream())
+                using (Stream s = webRequest.GetRequestStream())
                 {
                     using (StreamWriter w = new StreamWriter(s))
                     {
@@ -116,14 +116,14 @@ namespace cydalix.client
                     }
                 }
 
-                DateTime d1 = System.DateTime.Now;
+                DateTime sentAt = System.DateTime.Now;
 
-                HttpWebResponse wData = (HttpWebResponse)t.GetResponse();
-                this.responseCode = wData.StatusCode;
+                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+                this.responseCode = webResponse.StatusCode;
                 if (responseCode == HttpStatusCode.OK)
                 {
                     StringBuilder result = new StringBuilder();
-                    using (StreamReader reader = new StreamReader(wData.GetResponseStream()))
+                    using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
                     {
                         string oneLine;
                         while ((oneLine = reader.ReadLine()) != null)
@@ -132,7 +132,7 @@ namespace cydalix.client
                         }
                     }
 
-                    this.responseTime = System.DateTime.Now - d1;
+                    this.responseTime = System.DateTime.Now - sentAt;
 
                     this.request = RequestElement();
                     this.request.IsEmpty = true;
@@ -141,8 +141,8 @@ namespace cydalix.client
                 }
                 else
                 {
-                    this.response = new SwivelAdminApiResponse(this.responseCode, wData.StatusDescription);
-                    wData.Close();
+                    this.response = new SwivelAdminApiResponse(this.responseCode, webResponse.StatusDescription);
+                    webResponse.Close();
                 }
             }
             catch (WebException ex)
@@ -178,7 +178,7 @@ namespace cydalix.client
             return false;
         }
 
-        private bool DummyCertificateValidator(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private bool SelfSignedCertificateValidator(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
             {
